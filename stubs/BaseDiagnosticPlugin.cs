@@ -19,13 +19,7 @@ namespace Torritix.TechHub.Common.Utilities.BaseClasses
         protected BaseDiagnosticPlugin(string logId, Guid diagnosticId)
         {
             _log = new DtpLog(logId);
-            DiagnosticId = diagnosticId;
         }
-
-        /// <summary>
-        /// The id of the diagnostic the plug-in runs.
-        /// </summary>
-        public Guid DiagnosticId { get; }
 
         /// <summary>
         /// The ids of the items the plug-in can test.
