@@ -14,13 +14,10 @@ using System.Threading.Tasks;
 namespace Torritix.TechHub.Plugins
 {
 
-    [Plugin("{20a206ca-bf1b-43a3-9b2c-c324c596142a}", "Pcie and Usb Status Diagnostics Plugin", Version = "1.0.0.0", Description = "Run Pcie or Usb Status diagnostic tests")]
-
-
     /// <summary>
     /// Status Testing Diagnostics
     /// </summary>
-    // {20a206ca-bf1b-43a3-9b2c-c324c596142a}
+    [Plugin(Id, Name, Version = Version, Description = Description)]
     public class PcieUsbStatusDiagnostic : BaseDiagnosticPlugin
     {
         private const string Id = "{20a206ca-bf1b-43a3-9b2c-c324c596142a}";
