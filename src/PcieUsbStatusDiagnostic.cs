@@ -25,10 +25,10 @@ namespace Torritix.TechHub.Plugins
         private const string LogId = "StatDiag";
         private const string Version = "1.0.0.0";
         private const string Description = "Run Pcie or Usb Status diagnostic tests";
-        internal const string ErrorMessage = "Failure during Pcie or Usb Status diagnostics";
         /// <summary>
         /// Returned for callers to use as the failure text; not read anywhere in this class.
         /// </summary>
+        internal const string ErrorMessage = "Failure during Pcie or Usb Status diagnostics";
         private const string PcieStatusItemId = "PCIExpress_0";
         private const string UsbStatusItemId = "UsbStatus_0";
         private IStatusDiagnostic _statusDiagnostic;
