@@ -203,7 +203,7 @@ namespace Torritix.TechHub.Plugins
                 {
                     // Runs synchronously; one result is added per present device, and skipped
                     // items add nothing to resultList.
-                    var result = RunPcieStatusTest(diagType, itemID, progress, cancellationToken);
+                    var result = RunStatusTest(diagType, itemID, progress, cancellationToken);
                     resultList.Add(new DiagnosticsDatatypeItem<PcieUsbStatusDiagnosticResult>(result, itemID, DateTimeOffset.UtcNow));
                 }
 
@@ -224,7 +224,7 @@ namespace Torritix.TechHub.Plugins
         /// <param name="itemId">device Id</param>
         /// <param name="progress">Provides progress updates</param>
         /// <param name="cancellationToken">monitors for cancellation requests</param>
-        private PcieUsbStatusDiagnosticResult RunPcieStatusTest(StatusDiagnosticType diagnosticType, string itemId, IProgress<ProgressUpdate>? progress, CancellationToken cancellationToken)
+        private PcieUsbStatusDiagnosticResult RunStatusTest(StatusDiagnosticType diagnosticType, string itemId, IProgress<ProgressUpdate>? progress, CancellationToken cancellationToken)
         {
             // Starts with Result false but ResultString "Passed"; both are overwritten from the
             // evaluated result key once the test returns.
